@@ -194,7 +194,7 @@ public static class ConsultaCnpj
     {
         // Checked before the generic status test so a rate limit gets its own message in the
         // collected errors.
-        if (resp.StatusCode == HttpStatusCode.TooManyRequests)
+        if (resp.StatusCode == (HttpStatusCode)429) // TooManyRequests: o enum do net48 não tem o nome
             throw new InvalidOperationException("limite de consultas atingido (429).");
         if (!resp.IsSuccessStatusCode)
             throw new InvalidOperationException($"HTTP {(int)resp.StatusCode}.");
