@@ -31,7 +31,7 @@ public sealed class Empresa
     public string EnderecoLinha => string.Join(", ",
         new[] { Logradouro, Numero, Complemento, Bairro }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
-    public string CidadeUf => string.IsNullOrWhiteSpace(Uf) ? Municipio : $"{Municipio} - {Uf}";
+    public string CidadeUf => string.Join(" - ", new[] { Municipio, Uf }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
     public string DocumentoFormatado => Formatadores.CpfCnpj(Cnpj);
 }
