@@ -20,9 +20,10 @@ public static class AtualizacaoService
     /// (tag_name/html_url/body). Retorna info se houver versão mais nova; null quando já está na última ou a versão não pôde ser lida.</summary>
     public static async Task<VersaoInfo?> VerificarAsync(string? url = null, CancellationToken ct = default)
     {
-        // An empty or whitespace argument falls back to the default file, so callers can pass a
-        // blank setting straight through.
-        url = string.IsNullOrWhiteSpace(url) ? UrlPadrao : url;
+        // An empty or whitespace argument falls back to BRAVODEX_ATUALIZACAO_URL when it is set,
+        // else to the default file, so callers can pass a blank setting straight through.
+        var configurada = Environment.GetEnvironmentVariable("BRAVODEX_ATUALIZACAO_URL");
+        url = !string.IsNullOrWhiteSpace(url) ? url : !string.IsNullOrWhiteSpace(configurada) ? configurada : UrlPadrao;
         using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(12) };
         // o GitHub exige User-Agent em qualquer API.
         http.DefaultRequestHeaders.UserAgent.ParseAdd("BravoDex");

@@ -87,7 +87,7 @@ public static class ConsultaCnpj
     /// <summary>Consulta direto da fonte BrasilAPI. 404 lança CnpjNaoEncontradoException (fim da linha).</summary>
     private static async Task<DadosCnpj> BrasilApi(string d)
     {
-        var resp = await Http.GetAsync($"https://brasilapi.com.br/api/cnpj/v1/{d}");
+        var resp = await Http.GetAsync($"{Base("https://brasilapi.com.br")}/api/cnpj/v1/{d}");
         // Must be checked before GarantirOk, which would otherwise turn 404 into a generic error
         // and the next source would be tried.
         if (resp.StatusCode == HttpStatusCode.NotFound) throw new CnpjNaoEncontradoException();
@@ -115,7 +115,7 @@ public static class ConsultaCnpj
     /// <summary>Consulta direto da fonte ReceitaWS. 404/not-found lança CnpjNaoEncontradoException.</summary>
     private static async Task<DadosCnpj> ReceitaWs(string d)
     {
-        var resp = await Http.GetAsync($"https://receitaws.com.br/v1/cnpj/{d}");
+        var resp = await Http.GetAsync($"{Base("https://receitaws.com.br")}/v1/cnpj/{d}");
         // Here a 404 goes through GarantirOk and counts as transient; only a "status":"ERROR" body
         // counts as not found.
         GarantirOk(resp);
@@ -153,7 +153,7 @@ public static class ConsultaCnpj
     /// Estrutura: estabelecimento aninhado (tipo_logradouro, logradouro, numero, bairro, cep, cidade.nome, estado.sigla, ddd1/telefone1).</summary>
     private static async Task<DadosCnpj> CnpjWs(string d)
     {
-        var resp = await Http.GetAsync($"https://publica.cnpj.ws/cnpj/{d}");
+        var resp = await Http.GetAsync($"{Base("https://publica.cnpj.ws")}/cnpj/{d}");
         if (resp.StatusCode == HttpStatusCode.NotFound) throw new CnpjNaoEncontradoException();
         GarantirOk(resp);
         using var doc = await LerJson(resp);
@@ -188,6 +188,10 @@ public static class ConsultaCnpj
         };
     }
 
+
+    /// <summary>BRAVODEX_CNPJ_URL, quando definida, troca o servidor das três fontes (cada uma mantém seu caminho).</summary>
+    private static string Base(string servidor) =>
+        Environment.GetEnvironmentVariable("BRAVODEX_CNPJ_URL") is { Length: > 0 } b ? b.TrimEnd('/') : servidor;
 
     // Helpers para parsing de JSON
     private static void GarantirOk(HttpResponseMessage resp)
