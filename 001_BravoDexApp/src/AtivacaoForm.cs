@@ -13,14 +13,9 @@ public sealed class AtivacaoForm : Form
     public AtivacaoForm(LicencaManager licenca, bool primeiroAcesso)
     {
         _licenca = licenca;
-        Text = "Ativação";
-        StartPosition = primeiroAcesso ? FormStartPosition.CenterParent : FormStartPosition.CenterScreen;
-        FormBorderStyle = FormBorderStyle.FixedDialog;
-        MaximizeBox = MinimizeBox = false;
-        ClientSize = new Size(500, 330);
-        BackColor = UiTheme.Fundo;
-        Font = UiTheme.Base;
-        Icon = Recursos.IconeJanela();
+        UiTheme.Dialogo(this, "Ativação", new Size(500, 330));
+        // Exigida na entrada, ainda não há janela principal para centralizar.
+        if (!primeiroAcesso) StartPosition = FormStartPosition.CenterScreen;
 
         var aviso = primeiroAcesso
             ? "Informe o serial recebido para ativar esta instalação."

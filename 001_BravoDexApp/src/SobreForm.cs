@@ -14,14 +14,7 @@ public sealed class SobreForm : Form
     public SobreForm(LicencaManager licenca)
     {
         _licenca = licenca;
-        Text = "Sobre";
-        StartPosition = FormStartPosition.CenterParent;
-        FormBorderStyle = FormBorderStyle.FixedDialog;
-        MaximizeBox = MinimizeBox = false;
-        ClientSize = new Size(480, 270);
-        BackColor = UiTheme.Fundo;
-        Font = UiTheme.Base;
-        Icon = Recursos.IconeJanela();
+        UiTheme.Dialogo(this, "Sobre", new Size(480, 270));
 
         Controls.Add(new Label { Text = "Faturas de Locação", Font = UiTheme.TituloFonte, ForeColor = UiTheme.Texto, AutoSize = true, Location = new Point(20, 16) });
         Controls.Add(new Label { Text = "Versão " + AtualizacaoService.VersaoAtual.ToString(3), ForeColor = UiTheme.Sub, AutoSize = true, Location = new Point(22, 56) });

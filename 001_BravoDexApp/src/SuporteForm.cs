@@ -8,14 +8,7 @@ public sealed class SuporteForm : Form
 {
     public SuporteForm()
     {
-        Text = "Suporte / Contato";
-        StartPosition = FormStartPosition.CenterParent;
-        FormBorderStyle = FormBorderStyle.FixedDialog;
-        MaximizeBox = MinimizeBox = false;
-        ClientSize = new Size(460, 250);
-        BackColor = UiTheme.Fundo;
-        Font = UiTheme.Base;
-        Icon = Recursos.IconeJanela();
+        UiTheme.Dialogo(this, "Suporte / Contato", new Size(460, 250));
 
         Controls.Add(new Label { Text = "Suporte", Font = UiTheme.TituloFonte, ForeColor = UiTheme.Texto, AutoSize = true, Location = new Point(20, 16) });
         Controls.Add(new Label { Text = "Fale com a gente por um destes canais:", ForeColor = UiTheme.Sub, AutoSize = true, Location = new Point(22, 56) });

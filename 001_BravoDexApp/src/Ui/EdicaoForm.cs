@@ -15,13 +15,7 @@ public abstract class EdicaoForm : Form
 
     protected EdicaoForm(string titulo, Size tamanho)
     {
-        Text = titulo;
-        StartPosition = FormStartPosition.CenterParent;
-        FormBorderStyle = FormBorderStyle.FixedDialog;
-        MaximizeBox = MinimizeBox = false;
-        ClientSize = tamanho;
-        BackColor = UiTheme.Fundo;
-        Font = UiTheme.Base;
+        UiTheme.Dialogo(this, titulo, tamanho);
 
         var rodape = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 62, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(0, 10, 12, 0) };
         var salvar = UiTheme.ComIcone(UiTheme.BotaoPrimario("Salvar"), "salvar", "💾", 18, Color.White);

@@ -85,6 +85,19 @@ public static class UiTheme
         };
     }
 
+    /// <summary>Diálogo de tamanho fixo, centralizado sobre a janela que o abre.</summary>
+    public static void Dialogo(Form f, string titulo, Size tamanho)
+    {
+        f.Text = titulo;
+        f.StartPosition = FormStartPosition.CenterParent;
+        f.FormBorderStyle = FormBorderStyle.FixedDialog;
+        f.MaximizeBox = f.MinimizeBox = false;
+        f.ClientSize = tamanho;
+        f.BackColor = Fundo;
+        f.Font = Base;
+        f.Icon = Recursos.IconeJanela();
+    }
+
     public static TextBox Caixa(int largura = 200) =>
         new() { Font = Base, Width = largura, BorderStyle = BorderStyle.FixedSingle };
 
