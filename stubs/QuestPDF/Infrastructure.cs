@@ -11,7 +11,7 @@ namespace QuestPDF
 
 namespace QuestPDF.Infrastructure
 {
-    public enum LicenseType { Community, Professional, Enterprise }
+    public enum LicenseType { Community }
 
     /// <summary>Mesmo ajuste de QuestPDF.Settings, alcançável com "using QuestPDF.Infrastructure".</summary>
     public static class Settings
