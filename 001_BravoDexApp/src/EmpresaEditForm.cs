@@ -34,6 +34,7 @@ public sealed class EmpresaEditForm : EdicaoForm
         var logo = Texto("Logotipo (imagem)", _e.LogoPath, v => _e.LogoPath = v, 520);
         var escolher = UiTheme.BotaoPequeno("Escolher…");
         escolher.Size = new Size(130, 30);
+        escolher.Padding = Padding.Empty; // no Mono o preenchimento de 4 px não deixa altura para o texto
         escolher.Margin = new Padding(0, 20, 14, 8);
         escolher.Click += (_, _) =>
         {

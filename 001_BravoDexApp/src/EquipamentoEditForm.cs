@@ -18,7 +18,7 @@ public sealed class EquipamentoEditForm : EdicaoForm
         var valor = new NumericUpDown
         {
             Font = UiTheme.Base, DecimalPlaces = 2, Maximum = 99_999_999, ThousandsSeparator = true,
-            TextAlign = HorizontalAlignment.Right, Value = (decimal)Math.Max(0, _e.ValorUnitario),
+            Value = (decimal)Math.Max(0, _e.ValorUnitario),
         };
         Campos.Controls.Add(UiTheme.Campo("Valor unitário (R$)", valor, 150));
         AoSalvar(() => _e.ValorUnitario = (double)valor.Value);
