@@ -124,5 +124,10 @@ public class ConsultasWebTests : IDisposable
         _respostas["/versao.json"] = (200, """{"tag_name":"v999.4.0","html_url":"http://127.0.0.1/release","body":"Notas"}""");
         var tag = await AtualizacaoService.VerificarAsync();
         Assert.Equal(("v999.4.0", new Version(999, 4, 0), "http://127.0.0.1/release"), (tag!.VersaoTexto, tag.Versao, tag.Url));
+
+        // Uma pré-versão da versão que roda não é mais nova que ela.
+        var atual = AtualizacaoService.VersaoAtual;
+        _respostas["/versao.json"] = (200, $$"""{"tag_name":"v{{atual.Major}}.{{atual.Minor}}.{{atual.Build}}-rc1"}""");
+        Assert.Null(await AtualizacaoService.VerificarAsync());
     }
 }

@@ -139,6 +139,13 @@ public class DadosTests : BancoTemporario
         using var q = c.CreateCommand();
         q.CommandText = "SELECT COUNT(*) FROM FaturaItens";
         Assert.Equal(0L, q.ExecuteScalar());
+
+        // Um item que o banco recusa desfaz a fatura nova; salvar de novo, já corrigido, a insere.
+        var falha = new Fatura { EmpresaId = emp, Numero = "2026-002", Sequencial = 2, Ano = 2026, DataEmissao = "2026-05-03" };
+        falha.Itens.Add(new FaturaItem { Descricao = null! });
+        Assert.Throws<SqliteException>(() => _faturas.Salvar(falha));
+        falha.Itens[0].Descricao = "C";
+        Assert.Equal("C", _faturas.ObterPorId(_faturas.Salvar(falha))!.Itens.Single().Descricao);
     }
 
     [Fact]

@@ -109,12 +109,13 @@ WHERE f.DataEmissao BETWEEN @dataIni AND @dataFim";
         using var c = Db.Abrir();
         using var tr = c.BeginTransaction();
 
+        var id = f.Id;
         if (f.Id == 0)
         {
             // The INSERT and last_insert_rowid() run as one command inside the transaction on this
-            // connection, so the id read back is the row just inserted. It is written into f.Id so
-            // the item inserts below and the caller both see it.
-            f.Id = c.ExecuteScalar<int>(@"
+            // connection, so the id read back is the row just inserted. The item inserts below use
+            // it, and it is written into f.Id only after the commit, so a failed save leaves Id 0.
+            id = c.ExecuteScalar<int>(@"
 INSERT INTO Faturas
  (EmpresaId, Numero, Sequencial, Ano, DataEmissao, DataSaida, HoraSaida, Vencimento, NaturezaOperacao, Obra,
   ClienteId, DestNome, DestCpfCnpj, DestInscricaoEstadual, DestEndereco, DestBairro, DestMunicipio,
@@ -156,7 +157,7 @@ WHERE Id=@Id;", f, transaction: tr);
         int ordem = 0;
         foreach (var item in f.Itens)
         {
-            item.FaturaId = f.Id;
+            item.FaturaId = id;
             // Ordem is reassigned from 0 in list order on every save, and ObterPorId sorts by it,
             // so the list order at save time is the order shown on reload.
             item.Ordem = ordem++;
@@ -171,7 +172,7 @@ VALUES (@FaturaId, @Ordem, @Descricao, @Unidade, @Quantidade, @ValorUnitario, @V
         // Nothing is written until this commit. If any statement throws, the transaction is
         // disposed without committing and neither the invoice nor its items change.
         tr.Commit();
-        return f.Id;
+        return f.Id = id;
     }
 
     public void Excluir(int id)

@@ -39,9 +39,9 @@ public static class AtualizacaoService
         if (string.IsNullOrWhiteSpace(texto)) return null;
 
         // tira o "v" e qualquer sufixo não-numérico da tag (ex.: "v1.4.0-beta" → 1.4.0).
-        var numeros = new string(texto.Where(c => char.IsDigit(c) || c == '.').ToArray());
-        // A single number such as "7" fails Version.TryParse and returns null; digits from a
-        // suffix like "-rc2" are kept, so "v1.4.0-rc2" becomes "1.4.02" and fails.
+        var numeros = new string(texto.SkipWhile(c => !char.IsDigit(c)).TakeWhile(c => char.IsDigit(c) || c == '.').ToArray());
+        // A single number such as "7" fails Version.TryParse and returns null; reading stops at the
+        // suffix, so "v1.4.0-rc2" becomes "1.4.0" and its digits don't join the last component.
         if (!Version.TryParse(numeros, out var nova)) return null;
         // The comparison uses the assembly version, so a fourth component counts: 1.4.0 is lower
         // than a running 1.4.0.1.
