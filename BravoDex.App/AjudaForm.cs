@@ -15,7 +15,7 @@ namespace BravoDex.App
         /// a bullet or anything else for a paragraph. List order equals ListBox order, so Mostrar
         /// can index both with the same number.
         /// </summary>
-        private readonly List<(string, (char, string)[] e)> _dados;
+        private readonly List<(string, (char, string)[])> _dados;
 
         public AjudaForm()
         {

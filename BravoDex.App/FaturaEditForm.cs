@@ -25,7 +25,7 @@ public sealed class FaturaEditForm : Form
     private readonly DateTimePicker _vencimento = new() { Format = DateTimePickerFormat.Short, ShowCheckBox = true, Checked = false, Font = UiTheme.Base };
 
     // Medição / período (referência ao contrato)
-    private readonly System.Windows.Forms.NumericUpDown _medicaoNum = new()
+    private readonly NumericUpDown _medicaoNum = new()
     { Minimum = 0, Maximum = 999, Font = UiTheme.Base, TextAlign = HorizontalAlignment.Center };
     private readonly DateTimePicker _periodoIni = new() { Format = DateTimePickerFormat.Short, ShowCheckBox = true, Checked = false, Font = UiTheme.Base };
     private readonly DateTimePicker _periodoFim = new() { Format = DateTimePickerFormat.Short, ShowCheckBox = true, Checked = false, Font = UiTheme.Base };

@@ -172,7 +172,7 @@ public sealed class RelatorioForm : Form
 
     private string PeriodoTexto() => $"{_de.Value:dd/MM/yyyy} a {_ate.Value:dd/MM/yyyy}";
 
-    private string EmitenteTexto() => (_cboEmit.SelectedItem as Empresa) is { Id: > 0 } e ? e.RazaoSocial : "Todos os emitentes";
+    private string EmitenteTexto() => _cboEmit.SelectedItem is Empresa { Id: > 0 } e ? e.RazaoSocial : "Todos os emitentes";
 
     private bool TemDados()
     {

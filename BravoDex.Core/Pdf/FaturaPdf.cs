@@ -415,12 +415,12 @@ public static class FaturaPdf
     private static void Celula(IContainer c, string rotulo, string valor, float fonte = 8f,
                                bool centralizado = false, bool negrito = false, float minAltura = 0)
     {
-        var z = c.Border(0.5f);
+        var caixa = c.Border(0.5f);
         // MinHeight is applied only when minAltura is positive. With the default 0, the cell is as
         // tall as its label plus its value line.
-        if (minAltura > 0) z = z.MinHeight(minAltura);
-        z = z.PaddingVertical(1.8f).PaddingHorizontal(3);
-        z.Column(col =>
+        if (minAltura > 0) caixa = caixa.MinHeight(minAltura);
+        caixa = caixa.PaddingVertical(1.8f).PaddingHorizontal(3);
+        caixa.Column(col =>
         {
             col.Item().Text(rotulo).FontSize(5).FontColor(Cinza);
             var linha = col.Item();

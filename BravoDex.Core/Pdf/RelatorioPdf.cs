@@ -16,11 +16,10 @@ public static class RelatorioPdf
     public static void Salvar(IReadOnlyList<FaturaResumo> faturas, string emitenteNome,
         string periodo, DateTime geradoEm, string caminho)
     {
-        var doc = Montar(faturas, emitenteNome, periodo, geradoEm);
-        doc.GeneratePdf(caminho);
+        Montar(faturas, emitenteNome, periodo, geradoEm).GeneratePdf(caminho);
     }
 
-    private static QuestPDF.Infrastructure.IDocument Montar(IReadOnlyList<FaturaResumo> faturas,
+    private static IDocument Montar(IReadOnlyList<FaturaResumo> faturas,
         string emitenteNome, string periodo, DateTime geradoEm)
     {
         // The QuestPDF license has to be set before any document is generated, so it is set on the
@@ -82,7 +81,7 @@ public static class RelatorioPdf
     private static void Cabecalho(IContainer c, string emitente, string periodo,
         DateTime geradoEm, int qtd, double total)
     {
-        c.BorderBottom(1.5f).BorderColor("#2563EB").PaddingBottom(6).Row(r =>
+        c.BorderBottom(1.5f).BorderColor(Primaria).PaddingBottom(6).Row(r =>
         {
             r.RelativeItem().Column(col =>
             {

@@ -45,7 +45,7 @@ public static class AtualizacaoService
         if (!Version.TryParse(numeros, out var nova)) return null;
         // The comparison uses the assembly version, so a fourth component counts: 1.4.0 is lower
         // than a running 1.4.0.1.
-        return nova > VersaoAtual ? new VersaoInfo(nova, texto, link ?? "", notas ?? "") : null;
+        return nova > VersaoAtual ? new VersaoInfo(nova, texto, link, notas) : null;
     }
 
     private static string? Ler(JsonElement e, string nome)

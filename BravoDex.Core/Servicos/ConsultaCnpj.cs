@@ -97,18 +97,18 @@ public static class ConsultaCnpj
 
         return new DadosCnpj
         {
-            RazaoSocial = S(r, "razao_social"),
-            NomeFantasia = S(r, "nome_fantasia"),
-            Logradouro = S(r, "logradouro"),
-            Numero = Str(r, "numero"),
-            Complemento = S(r, "complemento"),
-            Bairro = S(r, "bairro"),
-            Municipio = S(r, "municipio"),
-            Uf = S(r, "uf"),
-            Cep = Str(r, "cep"),
-            Telefone = S(r, "ddd_telefone_1"),
-            Email = S(r, "email"),
-            Situacao = S(r, "descricao_situacao_cadastral"),
+            RazaoSocial = Texto(r, "razao_social"),
+            NomeFantasia = Texto(r, "nome_fantasia"),
+            Logradouro = Texto(r, "logradouro"),
+            Numero = TextoOuNumero(r, "numero"),
+            Complemento = Texto(r, "complemento"),
+            Bairro = Texto(r, "bairro"),
+            Municipio = Texto(r, "municipio"),
+            Uf = Texto(r, "uf"),
+            Cep = TextoOuNumero(r, "cep"),
+            Telefone = Texto(r, "ddd_telefone_1"),
+            Email = Texto(r, "email"),
+            Situacao = Texto(r, "descricao_situacao_cadastral"),
         };
     }
 
@@ -123,29 +123,29 @@ public static class ConsultaCnpj
         var r = doc.RootElement;
 
         // ReceitaWS usa campo "status" = "ERROR" quando não encontra
-        if (S(r, "status").Equals("ERROR", StringComparison.OrdinalIgnoreCase))
+        if (Texto(r, "status").Equals("ERROR", StringComparison.OrdinalIgnoreCase))
         {
             // Any error message containing "não" is taken as not found; other error messages go on
             // to the next source.
-            if (S(r, "message").Contains("não", StringComparison.OrdinalIgnoreCase))
+            if (Texto(r, "message").Contains("não", StringComparison.OrdinalIgnoreCase))
                 throw new CnpjNaoEncontradoException();
-            throw new InvalidOperationException(S(r, "message"));
+            throw new InvalidOperationException(Texto(r, "message"));
         }
 
         return new DadosCnpj
         {
-            RazaoSocial = S(r, "nome"),
-            NomeFantasia = S(r, "fantasia"),
-            Logradouro = S(r, "logradouro"),
-            Numero = Str(r, "numero"),
-            Complemento = S(r, "complemento"),
-            Bairro = S(r, "bairro"),
-            Municipio = S(r, "municipio"),
-            Uf = S(r, "uf"),
-            Cep = Str(r, "cep"),
-            Telefone = S(r, "telefone"),
-            Email = S(r, "email"),
-            Situacao = S(r, "situacao"),
+            RazaoSocial = Texto(r, "nome"),
+            NomeFantasia = Texto(r, "fantasia"),
+            Logradouro = Texto(r, "logradouro"),
+            Numero = TextoOuNumero(r, "numero"),
+            Complemento = Texto(r, "complemento"),
+            Bairro = Texto(r, "bairro"),
+            Municipio = Texto(r, "municipio"),
+            Uf = Texto(r, "uf"),
+            Cep = TextoOuNumero(r, "cep"),
+            Telefone = Texto(r, "telefone"),
+            Email = Texto(r, "email"),
+            Situacao = Texto(r, "situacao"),
         };
     }
 
@@ -164,27 +164,27 @@ public static class ConsultaCnpj
 
         // Trim removes the leading space when tipo_logradouro is empty, e.g. "" + " " + "Paulista"
         // gives "Paulista".
-        var logradouroCompleto = (S(est, "tipo_logradouro") + " " + S(est, "logradouro")).Trim();
-        var municipio = est.ValueKind == JsonValueKind.Object && est.TryGetProperty("cidade", out var cid) ? S(cid, "nome") : "";
-        var uf = est.ValueKind == JsonValueKind.Object && est.TryGetProperty("estado", out var est2) ? S(est2, "sigla") : "";
+        var logradouroCompleto = (Texto(est, "tipo_logradouro") + " " + Texto(est, "logradouro")).Trim();
+        var municipio = est.ValueKind == JsonValueKind.Object && est.TryGetProperty("cidade", out var cidade) ? Texto(cidade, "nome") : "";
+        var uf = est.ValueKind == JsonValueKind.Object && est.TryGetProperty("estado", out var estado) ? Texto(estado, "sigla") : "";
 
-        var ddd1 = S(est, "ddd1");
-        var tel1 = S(est, "telefone1");
+        var ddd1 = Texto(est, "ddd1");
+        var tel1 = Texto(est, "telefone1");
 
         return new DadosCnpj
         {
-            RazaoSocial = S(r, "razao_social"),
-            NomeFantasia = S(est, "nome_fantasia"),
+            RazaoSocial = Texto(r, "razao_social"),
+            NomeFantasia = Texto(est, "nome_fantasia"),
             Logradouro = logradouroCompleto,
-            Numero = S(est, "numero"),
-            Complemento = S(est, "complemento"),
-            Bairro = S(est, "bairro"),
+            Numero = Texto(est, "numero"),
+            Complemento = Texto(est, "complemento"),
+            Bairro = Texto(est, "bairro"),
             Municipio = municipio,
             Uf = uf,
-            Cep = S(est, "cep"),
+            Cep = Texto(est, "cep"),
             Telefone = string.IsNullOrWhiteSpace(ddd1) ? tel1 : $"({ddd1}) {tel1}",
-            Email = S(est, "email"),
-            Situacao = S(est, "situacao_cadastral"),
+            Email = Texto(est, "email"),
+            Situacao = Texto(est, "situacao_cadastral"),
         };
     }
 
@@ -208,13 +208,13 @@ public static class ConsultaCnpj
         => JsonDocument.Parse(await resp.Content.ReadAsStringAsync());
 
     // Lê campo string de JsonElement (null-safe, retorna "" se ausente)
-    private static string S(JsonElement r, string prop)
+    private static string Texto(JsonElement r, string prop)
         => r.ValueKind == JsonValueKind.Object && r.TryGetProperty(prop, out var v) && v.ValueKind == JsonValueKind.String
             ? v.GetString() ?? ""
             : "";
 
     // Lê campo numérico/texto de JsonElement (retorna "" se ausente)
-    private static string Str(JsonElement r, string prop)
+    private static string TextoOuNumero(JsonElement r, string prop)
     {
         if (r.ValueKind != JsonValueKind.Object || !r.TryGetProperty(prop, out var v)) return "";
         return v.ValueKind switch
